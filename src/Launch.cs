@@ -10,12 +10,14 @@ using System.Reflection;
 using System.Management;
 using Newtonsoft.Json;
 using System.Text;
+using System.Configuration;
 
 namespace Launch
 {
     public class Launch
     {
-        public const string LauncherUpdateUrl = "https://panel.playhub.example/Launcher/update.php";
+        public string PanelUrl = ConfigurationManager.AppSettings[ "PanelUrl" ];
+        public string LauncherUpdateUrl => PanelUrl + "/Launcher/update.php";
         public const int ExpectedLauncherVersion = 231;
         public async void CheckLauncherVersion()
         {
@@ -63,7 +65,7 @@ namespace Launch
                 {
                     using ( WebClient client = new WebClient() )
                     {
-                        client.DownloadFile( "https://panel.playhub.example/Launcher/update/Launcher Auto Update.exe", filePath );
+                        client.DownloadFile( PanelUrl + "/Launcher/update/Launcher Auto Update.exe", filePath );
                     }
                 }
     
@@ -78,7 +80,7 @@ namespace Launch
         {
             try
             {
-                string serverUrl = "https://panel.playhub.example/Launcher/Dis.php";
+                string serverUrl = PanelUrl + "/Launcher/Dis.php";
     
                 using ( HttpClient client = new HttpClient() )
                 {
@@ -106,7 +108,7 @@ namespace Launch
         {
             try
             {
-                string serverUrl = "https://panel.playhub.example/Launcher/Dis.php";
+                string serverUrl = PanelUrl + "/Launcher/Dis.php";
     
                 using ( HttpClient client = new HttpClient() )
                 {
@@ -134,7 +136,7 @@ namespace Launch
         {
             try
             {
-                string serverUrl = "https://panel.playhub.example/Launcher/Dis.php";
+                string serverUrl = PanelUrl + "/Launcher/Dis.php";
     
                 using ( HttpClient client = new HttpClient() )
                 {
@@ -179,7 +181,7 @@ namespace Launch
             {
                 using ( HttpClient httpClient = new HttpClient() )
                 {
-                    string jsonResult = await httpClient.GetStringAsync( "https://panel.playhub.example/Launcher/users/user2.php" );
+                    string jsonResult = await httpClient.GetStringAsync( PanelUrl + "/Launcher/users/user2.php" );
     
                     dynamic jsonObject = JsonConvert.DeserializeObject( jsonResult );
                     return jsonObject.ip;
@@ -197,7 +199,7 @@ namespace Launch
             {
                 using ( HttpClient httpClient = new HttpClient() )
                 {
-                    string jsonResult = await httpClient.GetStringAsync( "https://panel.playhub.example/Launcher/users/user.php" );
+                    string jsonResult = await httpClient.GetStringAsync( PanelUrl + "/Launcher/users/user.php" );
     
                     dynamic jsonObject = JsonConvert.DeserializeObject( jsonResult );
                     return jsonObject.ip;
@@ -228,7 +230,7 @@ namespace Launch
         {
             try
             {
-                string serverUrl = "https://panel.playhub.example/Launcher/connect.php";
+                string serverUrl = PanelUrl + "/Launcher/connect.php";
                 string postData = $"SerialcKarbar={Serial}&ShEnAsEkArBaR={ShEnAsEkArBaR}&ShEnAsEkArBaR2={ShEnAsEkArBaR2}&country={country}";
     
                 using ( HttpClient client = new HttpClient() )
@@ -341,7 +343,7 @@ namespace Launch
                 string ShEnAsEkArBaR = await GetShEnAsEkArBaR2();
                 string Mta = MtaName();
                 string SerialMta = MtaSerial();
-                string sitestatus = await GetSiteContentAsync( "http://panel.playhub.example/Launcher/users/bans.php" );
+                string sitestatus = await GetSiteContentAsync( PanelUrl + "/Launcher/users/bans.php" );
                 bool containsSerial = sitestatus.Contains( Serial );
                 if ( containsSerial )
                 {
@@ -368,7 +370,7 @@ namespace Launch
                 string ShEnAsEkArBaR = await GetShEnAsEkArBaR2();
                 string Mta = MtaName();
                 string SerialMta = MtaSerial();
-                string sitestatus = await GetSiteContentAsync( "http://panel.playhub.example/Launcher/users/bans.php" );
+                string sitestatus = await GetSiteContentAsync( PanelUrl + "/Launcher/users/bans.php" );
                 bool containsSerial = sitestatus.Contains( Serial );
                 if ( containsSerial )
                 {
@@ -398,7 +400,7 @@ namespace Launch
             {
                 using ( System.Net.Http.HttpClient client = new System.Net.Http.HttpClient() )
                 {
-                    string url = "https://panel.playhub.example/Launcher/server.php";
+                    string url = PanelUrl + "/Launcher/server.php";
                     System.Net.Http.HttpResponseMessage response = client.GetAsync( url ).Result;
                     if ( response.IsSuccessStatusCode )
                     {
@@ -625,7 +627,7 @@ namespace Launch
         public void CheckUsername()
         {
             string serial = GetSerial();
-            string phpPageUrl = "https://panel.playhub.example/Launcher/accountserver.php";
+            string phpPageUrl = PanelUrl + "/Launcher/accountserver.php";
             string postData = $"SerialSearch={serial}";
             try
             {
@@ -654,7 +656,7 @@ namespace Launch
     
         public void CheckAlarm()
         {
-            string phpPageUrl = "https://panel.playhub.example/Launcher/Alarm/alarm.php";
+            string phpPageUrl = PanelUrl + "/Launcher/Alarm/alarm.php";
     
             try
             {
@@ -682,7 +684,7 @@ namespace Launch
         public string MtaName()
         {
             string serial = GetSerial();
-            string phpPageUrl = "https://panel.playhub.example/Launcher/accountname.php";
+            string phpPageUrl = PanelUrl + "/Launcher/accountname.php";
             string postData = $"SerialSearch={serial}";
             try
             {
@@ -716,7 +718,7 @@ namespace Launch
         public string MtaSerial()
         {
             string serial = GetSerial();
-            string phpPageUrl = "https://panel.playhub.example/Launcher/accountserial.php";
+            string phpPageUrl = PanelUrl + "/Launcher/accountserial.php";
             string postData = $"SerialSearch={serial}";
             try
             {
