@@ -257,7 +257,7 @@ namespace Launch
                     string ShEnAsEkArBaR2 = await GetPublicShEnAsEkArBaRAsync();
                     string ShEnAsEkArBaR = await GetShEnAsEkArBaR2();
                     string country = GetCountryFromIp( ShEnAsEkArBaR );
-                    if ( country != null && !country.Equals( "Iran", StringComparison.OrdinalIgnoreCase ) )
+                    if ( country != null && !country.Equals( "IR", StringComparison.OrdinalIgnoreCase ) )
                     {
                         await VPNDiscordLog( $"👤 Player {Mta} [{ShEnAsEkArBaR}] \n\n🖥 Serial \n [{Serial}] \n\n⚠️ Az VPN/DNS Estefade Mikonad" );
                         MessageBox.Show( $"لانچر آیپی شما را خارج از کشور شناسایی کرده است\n\nاستفاده میکنید VPN/DNS احتمالا از\n\n\nدر صورتی که در داخل بازی با ارور عدم ورود با لانچر مواجه شدید ابتدا وی پی ان خود را خاموش کنید، و یا اگر از وی پی ان استفاده نمیکنید اینترنت خود را چند بار روی حالت پرواز قرار دهید\n\n\nکلیک کنید Ok برای ادامه بر روی", "هشدار", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK, MessageBoxOptions.RightAlign );
