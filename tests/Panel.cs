@@ -41,8 +41,9 @@ namespace Launch.Tests
                     string path = Uri.UnescapeDataString( context.Request.Url.AbsolutePath );
                     string body = new StreamReader( context.Request.InputStream ).ReadToEnd();
                     Requests.Enqueue( body.Length > 0 ? path + " " + body : path );
-                    byte[] answer = Encoding.UTF8.GetBytes( Answers.TryGetValue( path, out string text ) ? text : "" );
-                    context.Response.StatusCode = Answers.ContainsKey( path ) ? Status : 404;
+                    bool known = Answers.TryGetValue( path, out string text );
+                    byte[] answer = Encoding.UTF8.GetBytes( known ? text : "" );
+                    context.Response.StatusCode = known ? Status : 404;
                     context.Response.OutputStream.Write( answer, 0, answer.Length );
                     context.Response.Close();
                 }
