@@ -23,7 +23,8 @@ namespace Launch
         {
             try
             {
-                if ( await GetOnlineLauncherVersion() != ExpectedLauncherVersion )
+                int version = await GetOnlineLauncherVersion();
+                if ( version != -1 && version != ExpectedLauncherVersion )
                 {
                     StartUpdate();
                 }

@@ -62,6 +62,10 @@ namespace Launch.Tests
 
                 panel.Answers[ "/Launcher/update.php" ] = "no version";
                 Assert.Equal( -1, await launch.GetOnlineLauncherVersion() );
+
+                launch.CheckLauncherVersion();
+                Thread.Sleep( 1000 );
+                Assert.DoesNotContain( Updater, panel.Requests );
             }
         }
 
