@@ -559,7 +559,7 @@ namespace Launch
             ManagementClass mc = new ManagementClass( "win32_processor" );
             foreach ( ManagementObject mo in mc.GetInstances() )
             {
-                return mo[ "ProcessorId" ].ToString();
+                return mo[ "ProcessorId" ]?.ToString() ?? string.Empty;
             }
             return string.Empty;
         }
@@ -609,7 +609,7 @@ namespace Launch
             {
                 foreach ( ManagementObject mgOb in classHardD.GetInstances() )
                 {
-                    serial = mgOb.Properties[ "SerialNumber" ].Value.ToString();
+                    serial = mgOb.Properties[ "SerialNumber" ].Value?.ToString() ?? string.Empty;
                     break;
                 }
             }
