@@ -85,7 +85,7 @@ namespace Launch
     
                 using ( HttpClient client = new HttpClient() )
                 {
-                    StringContent content = new StringContent( $"message={message}&Oboor=2024", Encoding.UTF8, "application/x-www-form-urlencoded" );
+                    StringContent content = new StringContent( $"message={WebUtility.UrlEncode( message )}&Oboor=2024", Encoding.UTF8, "application/x-www-form-urlencoded" );
                     HttpResponseMessage response = await client.PostAsync( serverUrl, content );
     
                     if ( response.IsSuccessStatusCode )
@@ -113,7 +113,7 @@ namespace Launch
     
                 using ( HttpClient client = new HttpClient() )
                 {
-                    StringContent content = new StringContent( $"message={message}&Oboor=2024", Encoding.UTF8, "application/x-www-form-urlencoded" );
+                    StringContent content = new StringContent( $"message={WebUtility.UrlEncode( message )}&Oboor=2024", Encoding.UTF8, "application/x-www-form-urlencoded" );
                     HttpResponseMessage response = await client.PostAsync( serverUrl, content );
     
                     if ( response.IsSuccessStatusCode )
@@ -141,7 +141,7 @@ namespace Launch
     
                 using ( HttpClient client = new HttpClient() )
                 {
-                    StringContent content = new StringContent( $"message={message}&Oboor=2024", Encoding.UTF8, "application/x-www-form-urlencoded" );
+                    StringContent content = new StringContent( $"message={WebUtility.UrlEncode( message )}&Oboor=2024", Encoding.UTF8, "application/x-www-form-urlencoded" );
                     HttpResponseMessage response = await client.PostAsync( serverUrl, content );
     
                     if ( response.IsSuccessStatusCode )
