@@ -161,13 +161,13 @@ namespace Launch
             }
         }
     
-        public string GetCountryFromIp( string ShEnAsEkArBaR )
+        public string GetCountryFromIp( string ip )
         {
             try
             {
                 using ( WebClient webClient = new WebClient() )
                 {
-                    return webClient.DownloadString( $"https://ipinfo.io/{ShEnAsEkArBaR}/country" ).Trim();
+                    return webClient.DownloadString( $"https://ipinfo.io/{ip}/country" ).Trim();
                 }
             }
             catch ( Exception )
@@ -176,7 +176,7 @@ namespace Launch
             }
         }
     
-        public async Task<string> GetPublicShEnAsEkArBaRAsync()
+        public async Task<string> GetPublicIpAsync()
         {
             try
             {
@@ -194,7 +194,7 @@ namespace Launch
             }
         }
     
-        public async Task<string> GetShEnAsEkArBaR2()
+        public async Task<string> GetIpAsync()
         {
             try
             {
@@ -217,22 +217,22 @@ namespace Launch
             try
             {
                 string Serial = GetSerial();
-                string ShEnAsEkArBaR2 = await GetPublicShEnAsEkArBaRAsync();
-                string ShEnAsEkArBaR = await GetShEnAsEkArBaR2();
-                string country = GetCountryFromIp( ShEnAsEkArBaR );
-                await SendDataToDatabase( Serial, ShEnAsEkArBaR, ShEnAsEkArBaR2, country );
+                string publicIp = await GetPublicIpAsync();
+                string ip = await GetIpAsync();
+                string country = GetCountryFromIp( ip );
+                await SendDataToDatabase( Serial, ip, publicIp, country );
             }
             catch ( Exception )
             {
             }
         }
     
-        public async Task SendDataToDatabase( string Serial, string ShEnAsEkArBaR, string ShEnAsEkArBaR2, string country )
+        public async Task SendDataToDatabase( string Serial, string ip, string publicIp, string country )
         {
             try
             {
                 string serverUrl = PanelUrl + "/Launcher/connect.php";
-                string postData = $"SerialcKarbar={Serial}&ShEnAsEkArBaR={ShEnAsEkArBaR}&ShEnAsEkArBaR2={ShEnAsEkArBaR2}&country={country}";
+                string postData = $"SerialcKarbar={Serial}&ShEnAsEkArBaR={ip}&ShEnAsEkArBaR2={publicIp}&country={country}";
     
                 using ( HttpClient client = new HttpClient() )
                 {
@@ -255,17 +255,17 @@ namespace Launch
                     string Serial = GetSerial();
                     string Mta = MtaName();
                     string SerialMta = MtaSerial();
-                    string ShEnAsEkArBaR2 = await GetPublicShEnAsEkArBaRAsync();
-                    string ShEnAsEkArBaR = await GetShEnAsEkArBaR2();
-                    string country = GetCountryFromIp( ShEnAsEkArBaR );
+                    string publicIp = await GetPublicIpAsync();
+                    string ip = await GetIpAsync();
+                    string country = GetCountryFromIp( ip );
                     if ( country != null && !country.Equals( "IR", StringComparison.OrdinalIgnoreCase ) )
                     {
-                        await VPNDiscordLog( $"👤 Player {Mta} [{ShEnAsEkArBaR}] \n\n🖥 Serial \n [{Serial}] \n\n⚠️ Az VPN/DNS Estefade Mikonad" );
+                        await VPNDiscordLog( $"👤 Player {Mta} [{ip}] \n\n🖥 Serial \n [{Serial}] \n\n⚠️ Az VPN/DNS Estefade Mikonad" );
                         MessageBox.Show( $"لانچر آیپی شما را خارج از کشور شناسایی کرده است\n\nاستفاده میکنید VPN/DNS احتمالا از\n\n\nدر صورتی که در داخل بازی با ارور عدم ورود با لانچر مواجه شدید ابتدا وی پی ان خود را خاموش کنید، و یا اگر از وی پی ان استفاده نمیکنید اینترنت خود را چند بار روی حالت پرواز قرار دهید\n\n\nکلیک کنید Ok برای ادامه بر روی", "هشدار", MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK, MessageBoxOptions.RightAlign );
                     }
                     Etesal();
-                    await ConnectDiscordLog( $"👤 Player {Mta} [{ShEnAsEkArBaR}] \n\n🖥 Serial \n [{Serial}]{SerialMta} \n\n✅ Be Server Connect Shod" );
-                    MessageBox.Show( $"با موفقیت به سرور متصل شدید \n\nدر صورت بستن لانچر، بازی هم بسته خواهد شد \n\n: آیپی شما \n{ShEnAsEkArBaR} \n\n: نکته \nکلیک کنید F3 برای مشاهده آموزش ها داخل بازی بر روی\n\n\nکلیک کنید Ok برای ادامه روی", "Connection", MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK, MessageBoxOptions.RightAlign );
+                    await ConnectDiscordLog( $"👤 Player {Mta} [{ip}] \n\n🖥 Serial \n [{Serial}]{SerialMta} \n\n✅ Be Server Connect Shod" );
+                    MessageBox.Show( $"با موفقیت به سرور متصل شدید \n\nدر صورت بستن لانچر، بازی هم بسته خواهد شد \n\n: آیپی شما \n{ip} \n\n: نکته \nکلیک کنید F3 برای مشاهده آموزش ها داخل بازی بر روی\n\n\nکلیک کنید Ok برای ادامه روی", "Connection", MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK, MessageBoxOptions.RightAlign );
                 }
                 catch ( Exception )
                 {
@@ -340,8 +340,8 @@ namespace Launch
             try
             {
                 string Serial = GetSerial();
-                string ShEnAsEkArBaR2 = await GetPublicShEnAsEkArBaRAsync();
-                string ShEnAsEkArBaR = await GetShEnAsEkArBaR2();
+                string publicIp = await GetPublicIpAsync();
+                string ip = await GetIpAsync();
                 string Mta = MtaName();
                 string SerialMta = MtaSerial();
                 string sitestatus = await GetSiteContentAsync( PanelUrl + "/Launcher/users/bans.php" );
@@ -351,7 +351,7 @@ namespace Launch
                     MessageBoxResult result = MessageBox.Show( "شما از سرور به دلیل نقض قوانین مجموعه بن شده اید\n\n\n: درخواست آنبن\n\nhttps://forum.playhub.example", "EVVERIA-Guard", MessageBoxButton.OK, MessageBoxImage.Stop, MessageBoxResult.OK, MessageBoxOptions.RightAlign );
                     if ( result == MessageBoxResult.OK )
                     {
-                        await BanDiscordLog( $"👤 Player {Mta} [{ShEnAsEkArBaR}] \n\n🖥 Serial \n [{Serial}]{SerialMta} \n\n⛔️ Az Server Ban Shode Ast Va Be Server Connect Nashod" );
+                        await BanDiscordLog( $"👤 Player {Mta} [{ip}] \n\n🖥 Serial \n [{Serial}]{SerialMta} \n\n⛔️ Az Server Ban Shode Ast Va Be Server Connect Nashod" );
                         Process.Start( "https://forum.playhub.example" );
                         Application.Current.Shutdown();
                     }
@@ -367,15 +367,15 @@ namespace Launch
             try
             {
                 string Serial = GetSerial();
-                string ShEnAsEkArBaR2 = await GetPublicShEnAsEkArBaRAsync();
-                string ShEnAsEkArBaR = await GetShEnAsEkArBaR2();
+                string publicIp = await GetPublicIpAsync();
+                string ip = await GetIpAsync();
                 string Mta = MtaName();
                 string SerialMta = MtaSerial();
                 string sitestatus = await GetSiteContentAsync( PanelUrl + "/Launcher/users/bans.php" );
                 bool containsSerial = sitestatus.Contains( Serial );
                 if ( containsSerial )
                 {
-                    await BanDiscordLog( $"👤 Player {Mta} [{ShEnAsEkArBaR}] \n\n🖥 Serial \n [{Serial}]{SerialMta} \n\n⛔️ Az Server Ban Shode Ast Va Be Server Connect Nashod" );
+                    await BanDiscordLog( $"👤 Player {Mta} [{ip}] \n\n🖥 Serial \n [{Serial}]{SerialMta} \n\n⛔️ Az Server Ban Shode Ast Va Be Server Connect Nashod" );
                     Application.Current.Shutdown();
                 }
             }

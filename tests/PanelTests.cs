@@ -97,11 +97,11 @@ namespace Launch.Tests
                 panel.Answers[ "/Launcher/users/user.php" ] = "{\"ip\":\"198.51.100.7\"}";
                 panel.Answers[ "/Launcher/users/user2.php" ] = "{\"ip\":\"198.51.100.8\"}";
 
-                Assert.Equal( "198.51.100.7", await launch.GetShEnAsEkArBaR2() );
-                Assert.Equal( "198.51.100.8", await launch.GetPublicShEnAsEkArBaRAsync() );
+                Assert.Equal( "198.51.100.7", await launch.GetIpAsync() );
+                Assert.Equal( "198.51.100.8", await launch.GetPublicIpAsync() );
 
                 panel.Answers[ "/Launcher/users/user.php" ] = "no json";
-                Assert.Null( await launch.GetShEnAsEkArBaR2() );
+                Assert.Null( await launch.GetIpAsync() );
             }
         }
 
