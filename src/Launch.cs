@@ -274,7 +274,7 @@ namespace Launch
                 ProcessStartInfo psi = new ProcessStartInfo();
                 psi.UseShellExecute = false;
                 psi.FileName = Path.Combine( savedPath, exeFileName );
-                psi.Arguments = "mtasa://203.0.113.41";
+                psi.Arguments = "mtasa://" + ServerAddress;
                 psi.UseShellExecute = false;
                 Process.Start( psi.FileName, psi.Arguments );
             }
