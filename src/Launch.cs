@@ -275,7 +275,6 @@ namespace Launch
                 psi.UseShellExecute = false;
                 psi.FileName = Path.Combine( savedPath, exeFileName );
                 psi.Arguments = "mtasa://" + ServerAddress;
-                psi.UseShellExecute = false;
                 Process.Start( psi.FileName, psi.Arguments );
             }
             catch ( Exception ex )
