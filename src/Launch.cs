@@ -90,8 +90,7 @@ namespace Launch
     
                     if ( response.IsSuccessStatusCode )
                     {
-                        string result = await response.Content.ReadAsStringAsync();
-                        return result;
+                        return await response.Content.ReadAsStringAsync();
                     }
                     else
                     {
@@ -118,8 +117,7 @@ namespace Launch
     
                     if ( response.IsSuccessStatusCode )
                     {
-                        string result = await response.Content.ReadAsStringAsync();
-                        return result;
+                        return await response.Content.ReadAsStringAsync();
                     }
                     else
                     {
@@ -146,8 +144,7 @@ namespace Launch
     
                     if ( response.IsSuccessStatusCode )
                     {
-                        string result = await response.Content.ReadAsStringAsync();
-                        return result;
+                        return await response.Content.ReadAsStringAsync();
                     }
                     else
                     {
@@ -343,9 +340,8 @@ namespace Launch
                 string ip = await GetIpAsync();
                 string Mta = MtaName();
                 string SerialMta = MtaSerial();
-                string sitestatus = await GetSiteContentAsync( PanelUrl + "/Launcher/users/bans.php" );
-                bool containsSerial = sitestatus.Contains( Serial );
-                if ( containsSerial )
+                string bans = await GetSiteContentAsync( PanelUrl + "/Launcher/users/bans.php" );
+                if ( bans.Contains( Serial ) )
                 {
                     MessageBoxResult result = MessageBox.Show( "شما از سرور به دلیل نقض قوانین مجموعه بن شده اید\n\n\n: درخواست آنبن\n\nhttps://forum.playhub.example", "EVVERIA-Guard", MessageBoxButton.OK, MessageBoxImage.Stop, MessageBoxResult.OK, MessageBoxOptions.RightAlign );
                     if ( result == MessageBoxResult.OK )
@@ -370,9 +366,8 @@ namespace Launch
                 string ip = await GetIpAsync();
                 string Mta = MtaName();
                 string SerialMta = MtaSerial();
-                string sitestatus = await GetSiteContentAsync( PanelUrl + "/Launcher/users/bans.php" );
-                bool containsSerial = sitestatus.Contains( Serial );
-                if ( containsSerial )
+                string bans = await GetSiteContentAsync( PanelUrl + "/Launcher/users/bans.php" );
+                if ( bans.Contains( Serial ) )
                 {
                     await BanDiscordLog( $"👤 Player {Mta} [{ip}] \n\n🖥 Serial \n [{Serial}]{SerialMta} \n\n⛔️ Az Server Ban Shode Ast Va Be Server Connect Nashod" );
                     Application.Current.Shutdown();
@@ -387,8 +382,7 @@ namespace Launch
         {
             using ( HttpClient httpClient = new HttpClient() )
             {
-                string result = await httpClient.GetStringAsync( siteUrl );
-                return result;
+                return await httpClient.GetStringAsync( siteUrl );
             }
         }
     
