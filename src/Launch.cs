@@ -582,9 +582,9 @@ namespace Launch
             {
                 using ( ManagementObjectSearcher searcher = new ManagementObjectSearcher( "SELECT * FROM Win32_ComputerSystemProduct" ) )
                 {
-                    foreach ( var currentObject in searcher.Get() )
+                    foreach ( ManagementObject currentObject in searcher.Get() )
                     {
-                        return ( (ManagementObject) currentObject )[ "UUID" ].ToString();
+                        return currentObject[ "UUID" ].ToString();
                     }
                 }
             }
