@@ -654,9 +654,9 @@ namespace Launch
     
             try
             {
-                System.Net.WebRequest clientSerial = System.Net.WebRequest.Create( phpPageUrl );
-                clientSerial.Method = "GET";
-                System.Net.WebResponse resp = clientSerial.GetResponse();
+                System.Net.WebRequest req = System.Net.WebRequest.Create( phpPageUrl );
+                req.Method = "GET";
+                System.Net.WebResponse resp = req.GetResponse();
                 System.IO.Stream dataStream = resp.GetResponseStream();
                 System.IO.StreamReader sr = new System.IO.StreamReader( dataStream );
                 string result = sr.ReadToEnd();
