@@ -522,10 +522,10 @@ namespace Launch
             string systemDbFilePath = "System.db";
             if ( File.Exists( LFilePath ) && File.Exists( systemDbFilePath ) )
             {
-                DateTime l = File.GetLastWriteTime( LFilePath );
+                DateTime lastWriteTime = File.GetLastWriteTime( LFilePath );
                 string systemDbContent = File.ReadAllText( systemDbFilePath );
                 string decryptedString = DecryptString( systemDbContent, encryptionKey );
-                if ( DateTime.TryParse( decryptedString, out DateTime savedDateTime ) && l.ToString( "yyyy-MM-dd HH:mm:ss" ) != savedDateTime.ToString( "yyyy-MM-dd HH:mm:ss" ) )
+                if ( DateTime.TryParse( decryptedString, out DateTime savedDateTime ) && lastWriteTime.ToString( "yyyy-MM-dd HH:mm:ss" ) != savedDateTime.ToString( "yyyy-MM-dd HH:mm:ss" ) )
                 {
                     MessageBox.Show( "پوشه ی ام تی ای شما تغییر کرده است\n\nدوباره لانچر را باز کنید Ok پس از کلیک بر روی", "Error", MessageBoxButton.OK, MessageBoxImage.Stop );
                     Application.Current.Shutdown();
